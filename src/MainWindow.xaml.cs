@@ -280,7 +280,7 @@ namespace TempHumMonitor_Pro
 
                 }
                 //通过判断长度确定影响下拉项中是否有项目
-                if (comPort.Length > 1)
+                if (comPort.Length > 0)
                 {
                     viewModel.SelectedComPort = 0;
                 }
@@ -720,7 +720,7 @@ namespace TempHumMonitor_Pro
 
                     }
                     //通过判断长度确定影响下拉项中是否有项目
-                    if (comPort.Length > 1)
+                    if (comPort.Length > 0)
                     {
                         viewModel.SelectedComPort = 0;
                     }
@@ -839,13 +839,9 @@ namespace TempHumMonitor_Pro
                                     }
                                     catch (Exception exx)
                                     {
-
+                                        UtilParam.workStatus = 0;
                                     }
                                 }));
-                            // This runs on the scan thread after the UI delegate has already run,
-                            // since Dispatcher.Invoke is synchronous. The delegate may already
-                            // have started a read that set workStatus back to 1.
-                            UtilParam.workStatus = 0;
                             return;
 
                         }
@@ -983,8 +979,7 @@ namespace TempHumMonitor_Pro
                 try
                 {
                     // ConAddr belongs to the UI-bound view model, so it is read through the
-                    // Dispatcher. A parse failure is caught inside the delegate, and addr then
-                    // stays 0.
+                    // Dispatcher. A parse failure is passed on to the catch below.
                     this.Dispatcher.Invoke(
                         new Action(
                             delegate
@@ -995,7 +990,7 @@ namespace TempHumMonitor_Pro
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    throw;
                                 }
                             }));
                 }

@@ -104,6 +104,38 @@ namespace TempHumMonitor_Pro.Tests
         }
 
         [Fact]
+        public void RingBufferRev_Clear_IsNotUndoneByAConcurrentEnqueueOrDequeue()
+        {
+            RingBufferRev ring = new RingBufferRev(64);
+            int round = 0, done = 0;
+            Thread other = new Thread(() =>
+            {
+                for (int n = 1; n <= 100000; n++)
+                {
+                    while (Volatile.Read(ref round) < n) { }
+                    try
+                    {
+                        if (n % 2 == 0) ring.Enqueue(9); else ring.Dequeue();
+                    }
+                    catch (InvalidOperationException) { }
+                    Volatile.Write(ref done, n);
+                }
+            }) { IsBackground = true };
+            other.Start();
+            for (int n = 1; n <= 100000; n++)
+            {
+                ring.Clear();
+                for (byte b = 0; b < 5; b++)
+                    ring.Enqueue(b);
+                Volatile.Write(ref round, n);
+                ring.Clear();
+                while (Volatile.Read(ref done) < n) { }
+                // Clear before the other call leaves at most the new byte; Clear after it, none.
+                Assert.InRange(ring.Count, 0, 1);
+            }
+        }
+
+        [Fact]
         public void ConvertComplementCode_GivesTheValueBelowZero()
         {
             Assert.Equal(-100, Util.ConvertComplementCode(0xFF9C));

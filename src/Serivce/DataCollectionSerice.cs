@@ -13,15 +13,16 @@ namespace TempHumMonitor_Pro.Serivce
         static MainWindow mainWindow_;
 
         /// <summary>
-        /// Stops any running collection thread first, so only one polling loop runs at a time;
-        /// every exception here is swallowed, so a failed start leaves no thread running and
-        /// nothing on screen says so.
+        /// Stops any running collection thread first and starts none if that fails, so only one
+        /// polling loop runs at a time; every exception here is swallowed, so a failed start
+        /// leaves no thread running and nothing on screen says so.
         /// </summary>
         public static void start_dataCollection_thread(MainWindow mainWindow)
         {
             try
             {
-                end_dataCollection_thread(mainWindow);
+                if (!end_dataCollection_thread(mainWindow))
+                    return;
                 mainWindow_ = mainWindow;              
                 dataCollection_thread = new Thread(
                     new ThreadStart(() =>

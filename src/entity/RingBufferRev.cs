@@ -55,12 +55,10 @@ namespace TempHumMonitor_Pro.entity
 
         public byte Dequeue()
         {
-            // The empty check happens outside the lock, and the buffer can change between the
-            // check and the read.
-            if (_nTail == _nHead)
-                throw new InvalidOperationException("队列为空");
             lock (_buffer)
             {
+                if (_nTail == _nHead)
+                    throw new InvalidOperationException("队列为空");
                 byte rs = _buffer[_nHead];
                 _nHead = (_nHead + 1) % _nSize;
                 return rs;
@@ -69,9 +67,7 @@ namespace TempHumMonitor_Pro.entity
         //清空缓存
         public void Clear()
         {
-            // Clear locks on this, while every other member locks on _buffer, so Clear is not
-            // serialized with Enqueue or Dequeue.
-            lock (this)
+            lock (_buffer)
             {
                 _nTail = 0;
                 _nHead = 0;
@@ -81,10 +77,10 @@ namespace TempHumMonitor_Pro.entity
 
         public byte Peek()
         {
-            if (_nTail == _nHead)
-                throw new InvalidOperationException("队列为空");
             lock (_buffer)
             {
+                if (_nTail == _nHead)
+                    throw new InvalidOperationException("队列为空");
                 return _buffer[_nHead];
             }
         }
@@ -157,10 +153,10 @@ namespace TempHumMonitor_Pro.entity
         /// </summary>
         public byte[] GetAllData()
         {
-            if (_nTail == _nHead)
-                return null;
             lock (_buffer)
             {
+                if (_nTail == _nHead)
+                    return null;
                 List<byte> list = new List<byte>();
                 if (_nHead < _nTail)
                 {
