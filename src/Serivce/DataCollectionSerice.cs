@@ -51,7 +51,7 @@ namespace TempHumMonitor_Pro.Serivce
                     // Abort is called again on each pass, 1 ms apart, because the thread may take
                     // a moment to end; cnt starts at 500, so the loop gives up after about half a
                     // second.
-                    while (dataCollection_thread.IsAlive != false)
+                    while (dataCollection_thread.IsAlive)
                     {
                         if (cnt < 0)
                         {
@@ -133,7 +133,7 @@ namespace TempHumMonitor_Pro.Serivce
                        
                     }
                     bool ret = DevSerivce.dataCollection(slave, 9, ref revDatas);
-                    if (ret == true)
+                    if (ret)
                     {
                         mainWindow_.Dispatcher.Invoke(new Action(() =>
                         {
@@ -143,24 +143,24 @@ namespace TempHumMonitor_Pro.Serivce
                                 // big-endian humidity and bytes 5-6 are big-endian temperature,
                                 // both in tenths.
                                 int i = 3;
-                                Int32 yu_status = (revDatas[i++] << 8) + revDatas[i++];
-                                Int32 yu_status2 = (revDatas[i++] << 8) + revDatas[i++];
+                                Int32 humidityRaw = (revDatas[i++] << 8) + revDatas[i++];
+                                Int32 temperatureRaw = (revDatas[i++] << 8) + revDatas[i++];
                                 // A raw value above 32767 is a negative 16-bit value. For example,
                                 // 0xFF9C (65436) becomes -100, which is shown as -10.0.
-                                if (yu_status2 > 32767)
+                                if (temperatureRaw > 32767)
                                 { 
-                                    yu_status2 = Util.ConvertComplementCode(yu_status2);
+                                    temperatureRaw = Util.ConvertComplementCode(temperatureRaw);
 
                                 }
 
-                                double temp = (yu_status2) / 10d;
-                                double rm = (yu_status) / 10d;
+                                double temperature = temperatureRaw / 10d;
+                                double humidity = humidityRaw / 10d;
                                
 
                                 // The "#0.0" format keeps one decimal place and a leading digit,
                                 // so 5 is shown as "0.5".
-                                mainWindow_.viewModel.TemperatureHumidityDataShow.TemperatureCelsius = temp.ToString("#0.0");
-                                mainWindow_.viewModel.TemperatureHumidityDataShow.RelativeHumidity = rm.ToString("#0.0");
+                                mainWindow_.viewModel.TemperatureHumidityDataShow.TemperatureCelsius = temperature.ToString("#0.0");
+                                mainWindow_.viewModel.TemperatureHumidityDataShow.RelativeHumidity = humidity.ToString("#0.0");
                                 
                             }
                             catch (Exception)
