@@ -60,7 +60,7 @@ namespace TempHumMonitor_Pro
             try
             {
                 /// 读取上一次的本地连接信息
-                string path = UtilParam.Local_Connection_Information_Folder + "\\" + UtilParam.Local_Connection_Information_Folder_URL;
+                string path = UtilParam.Local_Connection_Information_Folder + "\\" + UtilParam.Local_Connection_Information_File;
                 if (!Directory.Exists(UtilParam.Local_Connection_Information_Folder))
                 {
                     Directory.CreateDirectory(UtilParam.Local_Connection_Information_Folder);
@@ -103,11 +103,11 @@ namespace TempHumMonitor_Pro
                     // defaults from initParam stay.
                     if (!infos.Equals(""))
                     {
-                        string comType;
+                        string comSerialport;
                         // Keys missing from the file leave the output null, and that setting keeps
                         // its default.
-                        map.TryGetValue("com_Serialport", out comType);
-                        if (comType != null)
+                        map.TryGetValue("com_Serialport", out comSerialport);
+                        if (comSerialport != null)
                         {
                             try
                             {
@@ -115,7 +115,7 @@ namespace TempHumMonitor_Pro
                                 // that no longer exists keeps the current selection.
                                 for (int i = 0; i < viewModel.ComPort.Count; i++)
                                 {
-                                    if (viewModel.ComPort[i].Equals(comType))
+                                    if (viewModel.ComPort[i].Equals(comSerialport))
                                     {
                                         viewModel.SelectedComPort = i;
                                     }
@@ -339,9 +339,9 @@ namespace TempHumMonitor_Pro
             viewModel.DevInfos.SelectedBaudRate = "9600";
 
             viewModel.DevInfos.DataBit = new ObservableCollection<string>();
-            for (int i = 0; i < UtilParam.comParam.dataBitSStrs.Length; i++)
+            for (int i = 0; i < UtilParam.comParam.devDataBitStrs.Length; i++)
             {
-                viewModel.DevInfos.DataBit.Add(UtilParam.comParam.dataBitSStrs[i] ?? "");
+                viewModel.DevInfos.DataBit.Add(UtilParam.comParam.devDataBitStrs[i] ?? "");
             }
             viewModel.DevInfos.SelectedDataBit = 0;
 
@@ -397,7 +397,7 @@ namespace TempHumMonitor_Pro
                         "dataCollectionCycle:" + DataCollectionSerice.DataCollectionCycle + "\n" +
                         "com_Addr:" + viewModel.ConAddr;
 
-                string path = UtilParam.Local_Connection_Information_Folder + "\\" + UtilParam.Local_Connection_Information_Folder_URL;
+                string path = UtilParam.Local_Connection_Information_Folder + "\\" + UtilParam.Local_Connection_Information_File;
                 if (!Directory.Exists(UtilParam.Local_Connection_Information_Folder))
                 {
                     Directory.CreateDirectory(UtilParam.Local_Connection_Information_Folder);
@@ -1031,12 +1031,12 @@ namespace TempHumMonitor_Pro
                                 {
                                     try
                                     {
-                                        // snb is a list copy of the reply used for the text
-                                        // fields. The numeric fields read revDatas directly.
-                                        List<Byte> snb = new List<byte>();
+                                        // revDataList is a list copy of the reply used for the
+                                        // text fields. The numeric fields read revDatas directly.
+                                        List<Byte> revDataList = new List<byte>();
                                         for (int i = 0; i < revDatas.Length; i++)
                                         {
-                                            snb.Add(revDatas[i]);
+                                            revDataList.Add(revDatas[i]);
                                         }
 
                                         // The reply is read as big-endian 16-bit registers
@@ -1124,7 +1124,7 @@ namespace TempHumMonitor_Pro
 
 
 
-                                        string snstr = "";
+                                        string modelstr = "";
                                         int k = 0;
                                         // The model text takes one byte from each of eight
                                         // registers, using the even indexes 14 to 28. Every
@@ -1132,18 +1132,18 @@ namespace TempHumMonitor_Pro
                                         // zero bytes.
                                         for (int i = 14; i < 30; i += 2)
                                         {
-                                            k = (snb[i]);
-                                            snstr += ((char)k) + "";
+                                            k = (revDataList[i]);
+                                            modelstr += ((char)k) + "";
                                         }
 
                                         // The value is replaced with "..." only when the loop
                                         // added nothing. The model loop always adds eight
                                         // characters, so this placeholder is only a guard.
-                                        if (snstr.Equals(""))
+                                        if (modelstr.Equals(""))
                                         {
-                                            snstr = "...";
+                                            modelstr = "...";
                                         }
-                                        viewModel.DevInfos.Model = "ZALDETEC-" + snstr;
+                                        viewModel.DevInfos.Model = "ZALDETEC-" + modelstr;
 
                                         string bootstr = "";
                                         k = 0;
@@ -1153,7 +1153,7 @@ namespace TempHumMonitor_Pro
                                         // string leaves no trailing characters.
                                         for (int i = 35; i < 43; i += 2)
                                         {
-                                            k = (((snb[i] << 8) + snb[i + 1]));
+                                            k = (((revDataList[i] << 8) + revDataList[i + 1]));
                                             if (k == 0x00)
                                             {
                                                 break;
@@ -1661,8 +1661,8 @@ namespace TempHumMonitor_Pro
 
                 // The order of these values is the order saveDev receives them. Changing it would
                 // change which setting each value is written to.
-                uint[] savecStrings = { dev_addr, com_baud, com_dataBits, com_parityBits, com_stopBits, led_grade };
-                Boolean isSucSaveDev = DevSerivce.saveDev(addr, 8, ref revDatas, savecStrings, this);
+                uint[] saveValues = { dev_addr, com_baud, com_dataBits, com_parityBits, com_stopBits, led_grade };
+                Boolean isSucSaveDev = DevSerivce.saveDev(addr, 8, ref revDatas, saveValues, this);
 
 
                 if (isSucSaveDev)

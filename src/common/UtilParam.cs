@@ -35,7 +35,7 @@ namespace TempHumMonitor_Pro.common
         public static string ver = "v1.0.2";
         public static int testBaudIndex = 4;
         public static string Local_Connection_Information_Folder = "C:\\dalvavik";
-        public static  string Local_Connection_Information_Folder_URL = "temphum.ini";
+        public static  string Local_Connection_Information_File = "temphum.ini";
 
     }
 }

@@ -11,6 +11,6 @@ namespace TempHumMonitor_Pro.entity
         public string[] parityStrs = { "NONE", "ODD", "EVEN" };
         public string[] stopBitStrs = { "1", "1.5", "2" };
         public string[] dataBitStrs = { "7", "8", "9" };
-        public string[] dataBitSStrs = { "8" };
+        public string[] devDataBitStrs = { "8" };
     }
 }
