@@ -68,7 +68,6 @@ namespace TempHumMonitor_Pro
                 if (!File.Exists(path))
                 {
                     FileStream fs1 = new FileStream(path, FileMode.Create, FileAccess.Write);//创建写入文件 
-                    StreamWriter sw = new StreamWriter(fs1);
                     fs1.Flush();
                     fs1.Close();
                 }
@@ -82,7 +81,7 @@ namespace TempHumMonitor_Pro
                     while ((line = sr.ReadLine()) != null)
                     {
 
-                        infos = line.ToString();
+                        infos = line;
                         // A line without a colon, or a repeated key, throws. The catch below then
                         // ends reading, and only the lines before it are used.
                         map.Add(infos.Substring(0, infos.IndexOf(":")), infos.Substring(infos.IndexOf(":") + 1, infos.Length - infos.IndexOf(":") - 1));
@@ -251,7 +250,7 @@ namespace TempHumMonitor_Pro
         private void TextInputNumber(object sender, TextCompositionEventArgs e)
         {
             //只允许输入数字
-            if (!System.Text.RegularExpressions.Regex.IsMatch(e.Text, "^\\d+$"))
+            if (!Regex.IsMatch(e.Text, "^\\d+$"))
             {
                 // Marking the event handled drops any typed text that is not all digits.
                 e.Handled = true;
@@ -517,8 +516,7 @@ namespace TempHumMonitor_Pro
                     return;
 
                 }
-                string com = "";
-                com = ComPort.Text;
+                string com = ComPort.Text;
 
                 // Spaces are removed before the check, so a port name made only of blanks counts
                 // as empty.
@@ -624,7 +622,7 @@ namespace TempHumMonitor_Pro
                     Boolean isopen = SerialCommunicatorSerivce.OpenSerial(com, baud, partiy, dataBits, stopBits, ref isOpenFailOfErr);
                     if (isopen)
                     {
-                        ComPort.IsEnabled = false; ;
+                        ComPort.IsEnabled = false;
                         ComBaudRate.IsEnabled = false;
                         ComDatabit.IsEnabled = false;
                         ComStopBit.IsEnabled = false;
@@ -817,7 +815,7 @@ namespace TempHumMonitor_Pro
                                 {
                                     try
                                     {
-                                        ComPort.IsEnabled = false; ;
+                                        ComPort.IsEnabled = false;
                                         ComBaudRate.IsEnabled = false;
                                         ComDatabit.IsEnabled = false;
                                         ComStopBit.IsEnabled = false;
@@ -1111,7 +1109,7 @@ namespace TempHumMonitor_Pro
                                         // level.
                                         b = 33;
                                         int led_sc = (revDatas[b++] << 8) + revDatas[b++];
-                                        if (led_sc >= 1 && led_sc <= 8)
+                                        if (led_sc >= 1 && led_sc <= viewModel.DevInfos.ledGrade)
                                         {
                                             viewModel.DevInfos.SelectedLedBrightness = led_sc - 1;
                                         }
@@ -1132,8 +1130,8 @@ namespace TempHumMonitor_Pro
                                         // zero bytes.
                                         for (int i = 14; i < 30; i += 2)
                                         {
-                                            k = (revDataList[i]);
-                                            modelstr += ((char)k) + "";
+                                            k = revDataList[i];
+                                            modelstr += (char)k + "";
                                         }
 
                                         // The value is replaced with "..." only when the loop
@@ -1153,12 +1151,12 @@ namespace TempHumMonitor_Pro
                                         // string leaves no trailing characters.
                                         for (int i = 35; i < 43; i += 2)
                                         {
-                                            k = (((revDataList[i] << 8) + revDataList[i + 1]));
+                                            k = (revDataList[i] << 8) + revDataList[i + 1];
                                             if (k == 0x00)
                                             {
                                                 break;
                                             }
-                                            bootstr += ((char)k) + "";
+                                            bootstr += (char)k + "";
                                         }
 
                                         if (bootstr.Equals(""))

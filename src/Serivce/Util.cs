@@ -9,8 +9,7 @@ namespace TempHumMonitor_Pro.Serivce
         {
             try
             {
-                string[] strArr = SerialPort.GetPortNames();
-                return strArr;
+                return SerialPort.GetPortNames();
             }
             catch (Exception)
             {
