@@ -16,14 +16,12 @@ namespace TempHumMonitor_Pro.common
         public static StopBits con_stopBits;
         /// <summary>
         /// This size is used for both the port read buffer and the receive ring buffer.
+        /// The ring buffer holds one slot fewer than this size, because head equal to tail means
+        /// empty.
         /// </summary>
         public static int serialPortReadBufferSize = 1024 * 5;
         public static int conStatus = 0;
 
-        /// <summary>
-        /// The ring buffer holds one slot fewer than this size, because head equal to tail means
-        /// empty.
-        /// </summary>
         public static int workStatus = -1;
 
         //主带队列

@@ -12,7 +12,7 @@ namespace TempHumMonitor_Pro.entity
     {
         readonly ViewModel viewModel_this;
         /// <summary>
-        /// The view model is stored but no member shown here reads it.
+        /// The view model is stored but no member reads it.
         /// </summary>
         public DevInfo(ViewModel viewModel)
         {
